@@ -1,0 +1,7 @@
+namespace PAdESClientSideSigner.Logger;
+
+public enum Events
+{
+    DEVELOPER_DEFINIED,
+    PADES_SZAMLAZAS
+}

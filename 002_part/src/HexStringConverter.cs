@@ -1,0 +1,5 @@
+namespace PAdESClientSideSigner;
+
+public static class HexStringConverter
+{
+}

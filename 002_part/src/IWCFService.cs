@@ -1,0 +1,54 @@
+using System.CodeDom.Compiler;
+using System.ServiceModel;
+
+namespace PAdESClientSideSigner;
+
+[GeneratedCode("System.ServiceModel", "4.0.0.0")]
+[ServiceContract(ConfigurationName = "WCFService.IWCFService")]
+public interface IWCFService
+{
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/RequestTimeStamp",
+        ReplyAction = "http://tempuri.org/IWCFService/RequestTimeStampResponse")]
+    string RequestTimeStamp(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/GetProcessedTimeStamps",
+        ReplyAction = "http://tempuri.org/IWCFService/GetProcessedTimeStampsResponse")]
+    string GetProcessedTimeStamps(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/UploadErrorReport",
+        ReplyAction = "http://tempuri.org/IWCFService/UploadErrorReportResponse")]
+    string UploadErrorReport(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/Registration",
+        ReplyAction = "http://tempuri.org/IWCFService/RegistrationResponse")]
+    string Registration(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/UpdateRegistration",
+        ReplyAction = "http://tempuri.org/IWCFService/UpdateRegistrationResponse")]
+    string UpdateRegistration(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/GetRegistrationInformation",
+        ReplyAction = "http://tempuri.org/IWCFService/GetRegistrationInformationResponse")]
+    string GetRegistrationInformation(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/GetActualBalance",
+        ReplyAction = "http://tempuri.org/IWCFService/GetActualBalanceResponse")]
+    string GetActualBalance(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/Ping",
+        ReplyAction = "http://tempuri.org/IWCFService/PingResponse")]
+    string Ping(string requestxml);
+
+    [OperationContract(
+        Action = "http://tempuri.org/IWCFService/GetVatRates",
+        ReplyAction = "http://tempuri.org/IWCFService/GetVatRatesResponse")]
+    string GetVatRates();
+}

@@ -1,0 +1,8 @@
+namespace PAdESClientSideSigner.Logger;
+
+public enum LogLevel
+{
+    ERROR,
+    WARNING,
+    INFO
+}
