@@ -115,7 +115,7 @@ namespace PAdESClientSideSigner
         using (SSLValidator.OverrideValidation(false))
         {
           var binding = new BasicHttpBinding() { Security = { Mode = BasicHttpSecurityMode.None }};
-          var client = ChannelFactory<IWCFService>.CreateChannel(binding, new EndpointAddress(Url + "/WCFService"));
+          var client = new ChannelFactory<IWCFService>(binding, new EndpointAddress(Url + "/WCFService")).CreateChannel();
           try
           {
             string json = null;

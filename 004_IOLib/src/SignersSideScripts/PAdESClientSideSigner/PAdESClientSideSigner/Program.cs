@@ -222,7 +222,7 @@ namespace PAdESClientSideSigner
         private static void CheckCerts(string fileNev, string registeredCertSerialNoList)
         {
 
-            int iStart = registeredCertSerialNoList.Trim().IndexOf("sno=") + 4;
+            int iStart = registeredCertSerialNoList.Trim().StartsWith("sno=") ? 4 : 0;
             string[] certListAll = registeredCertSerialNoList.Trim().Substring(iStart).Split(',');
             string error = string.Empty;
             StringBuilder data = new StringBuilder();

@@ -1,7 +1,0 @@
-namespace PAdESClientSideSigner.Logger;
-
-public enum Events
-{
-    DEVELOPER_DEFINIED,
-    PADES_SZAMLAZAS
-}

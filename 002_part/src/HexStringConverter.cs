@@ -1,5 +1,0 @@
-namespace PAdESClientSideSigner;
-
-public static class HexStringConverter
-{
-}

@@ -1,8 +1,0 @@
-namespace PAdESClientSideSigner.Logger;
-
-public enum LogLevel
-{
-    ERROR,
-    WARNING,
-    INFO
-}
