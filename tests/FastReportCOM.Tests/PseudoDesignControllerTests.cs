@@ -29,6 +29,7 @@ namespace FastReportCOM.Tests
         [Fact]
         public void DesignerShowsTheReportAndSavesItsEditedDefinition()
         {
+            CColumnInfos.GetInstance(); // the COM client fills the column infos first: this registers NeptunMethods
             IDesigner designer = new PseudoDesignController();
             designer.SetLanguage("Hungarian");
             designer.LoadFromString(ReportXml, DataSetXml, 0);
