@@ -120,15 +120,16 @@ namespace nsoftware.SecureBlackbox
             }
         }
 
+        // The appearance is drawn into its own form: rect is where the form stands on the page.
         public void DrawAppearance(XGraphics gfx, XRect rect)
         {
-            gfx.DrawRectangle(XPens.Black, rect);
+            gfx.DrawRectangle(XPens.Black, 0.5, 0.5, rect.Width - 1, rect.Height - 1);
             var font = new XFont("Arial", 7);
             string text = NewSignature.AuthorName + Environment.NewLine + Widget.SignerInfo + Environment.NewLine + DateTime.Now;
-            double lineY = rect.Y + 9;
+            double lineY = 9;
             foreach (var line in text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries))
             {
-                gfx.DrawString(line, font, XBrushes.Black, rect.X + 3, lineY);
+                gfx.DrawString(line, font, XBrushes.Black, 3, lineY);
                 lineY += 8;
             }
         }
