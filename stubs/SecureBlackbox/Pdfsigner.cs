@@ -121,7 +121,7 @@ namespace nsoftware.SecureBlackbox
         }
 
         // The appearance is drawn into its own form: rect is where the form stands on the page.
-        public void DrawAppearance(XGraphics gfx, XRect rect)
+        void IAnnotationAppearanceHandler.DrawAppearance(XGraphics gfx, XRect rect)
         {
             gfx.DrawRectangle(XPens.Black, 0.5, 0.5, rect.Width - 1, rect.Height - 1);
             var font = new XFont("Arial", 7);
