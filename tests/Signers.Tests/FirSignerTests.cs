@@ -18,9 +18,10 @@ namespace Signers.Tests
             var registered = home.AddCertificate("Minta Anna");
             var other = home.AddCertificate("Masik Bela");
 
-            foreach (var command in new[] { "ListAll", "List" })
+            // a single serial needs no trailing comma
+            foreach (var (command, serials) in new[] { ("ListAll", registered.SerialNumber + ","), ("List", registered.SerialNumber) })
             {
-                var (exitCode, _) = home.Run(Program, command, "out.xml", "sno=" + registered.SerialNumber + ",");
+                var (exitCode, _) = home.Run(Program, command, "out.xml", "sno=" + serials);
 
                 Assert.Equal(0, exitCode);
                 var xml = new XmlDocument();
@@ -50,13 +51,15 @@ namespace Signers.Tests
         {
             using var home = new TestHome();
             var certificate = home.AddCertificate("Minta Anna");
-            File.WriteAllText(home.WorkFile("report.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<FIR xmlns=\"urn:fir\"><Fejlec>2026</Fejlec>\n  <FIRBejelentesKontener><Adat>123</Adat></FIRBejelentesKontener>\n</FIR>");
+            // the folder's name holds the file's name: only the file gets "_signed"
+            Directory.CreateDirectory(home.WorkFile("reports"));
+            File.WriteAllText(home.WorkFile("reports/report.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<FIR xmlns=\"urn:fir\"><Fejlec>2026</Fejlec>\n  <FIRBejelentesKontener><Adat>123</Adat></FIRBejelentesKontener>\n</FIR>");
 
-            var (exitCode, output) = home.Run(Program, "SignFile", home.WorkFile("report.xml"), "sno=" + certificate.SerialNumber);
+            var (exitCode, output) = home.Run(Program, "SignFile", home.WorkFile("reports/report.xml"), "sno=" + certificate.SerialNumber);
 
             Assert.True(exitCode == 0, output);
             var signed = new XmlDocument { PreserveWhitespace = true };
-            signed.Load(new MemoryStream(Convert.FromBase64String(File.ReadAllText(home.WorkFile("report_signed.xml")))));
+            signed.Load(new MemoryStream(Convert.FromBase64String(File.ReadAllText(home.WorkFile("reports/report_signed.xml")))));
             var signature = (XmlElement)signed.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
             Assert.Equal("FIRBejelentesKontener", signature.ParentNode.LocalName);
             var signedXml = new SignedXml(signed);

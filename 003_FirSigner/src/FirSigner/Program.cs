@@ -14,7 +14,7 @@ namespace FirSigner
         static StringBuilder errorlog = new StringBuilder();
         static int ErrorCode = 0;
         const string rtl = "YOUR_SECUREBLACKBOX_RUNTIME_LICENSE";
-        static string[] regCertList;
+        static string[] regCertList = new string[0];
 
         static void Main(string[] args)
         {
@@ -25,7 +25,7 @@ namespace FirSigner
                 found = false;
                 try
                 {
-                    if (args.Length > 1 && args[args.Length - 1] != null && args[args.Length - 1].Contains(','))
+                    if (args.Length > 1 && args[args.Length - 1] != null && (args[args.Length - 1].Contains(',') || args[args.Length - 1].Contains("sno=")))
                         regCertList = args[args.Length - 1].Trim().Replace("sno=", string.Empty).Split(new char[] { ',' });
 
                     if (args.Length > 1 && args[1] != null && args[1].ToLower().Contains(".xml"))
@@ -116,7 +116,7 @@ namespace FirSigner
                 }
                 else
                 {
-                    signedDocName = docName.Replace(Path.GetFileNameWithoutExtension(docName), Path.GetFileNameWithoutExtension(docName) + "_signed");
+                    signedDocName = Path.Combine(Path.GetDirectoryName(docName), Path.GetFileNameWithoutExtension(docName) + "_signed" + Path.GetExtension(docName));
                     File.WriteAllText(signedDocName, Convert.ToBase64String(signDoc));
                     string res = "Dokumenum aláírva";
                     Console.WriteLine(res);
@@ -200,6 +200,8 @@ namespace FirSigner
             string xmldoc, error;
             xmldoc = List(out error);
             string written = "Válasz xml hossza: " + xmldoc.Length.ToString();
+            if (error.Length > 0)
+                written = error.Length > 15000 ? error.Substring(0, 15000) : error;
             string fn = fileNev;
             if (fn.Length < 2)
                 fn = Path.GetTempPath() + @"\Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".xml";
@@ -460,7 +462,7 @@ namespace FirSigner
                                 return stream.ToArray();
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception ex) when (!ex.Message.Contains("SBCryptoProvWin32"))
                         {
                             error = "Hiba az aláírás közben: " + ex.Message;
                             Logger.WriteLog(error);
