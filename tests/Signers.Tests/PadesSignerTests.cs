@@ -8,6 +8,8 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Signers.Tests
@@ -94,7 +96,10 @@ namespace Signers.Tests
         {
             using var home = new TestHome();
             var certificate = home.AddCertificate("Minta Anna");
-            string pdf = MakePdf(home);
+            // the folder's name holds the file's name: only the file gets "_signed"
+            string pdf = home.WorkFile("docs/doc.pdf");
+            Directory.CreateDirectory(home.WorkFile("docs"));
+            File.Move(MakePdf(home), pdf);
             int port = FreePort();
             using var tsa = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "MelvolinTsa.dll") + " http://127.0.0.1:" + port + "/") { RedirectStandardOutput = true });
             try
@@ -104,7 +109,7 @@ namespace Signers.Tests
                 var (exitCode, output) = home.Run(Program, "SignFile", pdf, "isn=Minta Anna", "sno=" + certificate.SerialNumber, "str=My", "fmx=", "wpg=last", "wps=4", "url=http://127.0.0.1:" + port);
 
                 Assert.True(exitCode == 0, output);
-                byte[] signed = File.ReadAllBytes(home.WorkFile("doc_signed.pdf"));
+                byte[] signed = File.ReadAllBytes(home.WorkFile("docs/doc_signed.pdf"));
                 string text = Encoding.Latin1.GetString(signed);
                 var range = Regex.Match(text, @"/ByteRange\s*\[\s*(\d+)\s+(\d+)\s+(\d+)\s+(\d+)\s*\]").Groups.Values.Skip(1).Select(g => int.Parse(g.Value)).ToArray();
                 var cms = new SignedCms(new ContentInfo(signed.Skip(range[0]).Take(range[1]).Concat(signed.Skip(range[2]).Take(range[3])).ToArray()), true);
@@ -121,6 +126,19 @@ namespace Signers.Tests
             {
                 tsa.Kill();
             }
+        }
+
+        [Fact]
+        public void ValidationOverriddenOnOneThreadIsRestoredOnAnother()
+        {
+            // as after an asynchronous timestamp request
+            IDisposable context = null;
+            var thread = new Thread(() => context = PAdESClientSideSigner.SSLValidator.OverrideValidation());
+            thread.Start();
+            thread.Join();
+            context.Dispose();
+
+            Assert.True(Task.Run(() => PAdESClientSideSigner.SSLValidator.OverrideValidation().Dispose()).Wait(TimeSpan.FromSeconds(10)));
         }
 
         [Theory]

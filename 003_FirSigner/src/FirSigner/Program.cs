@@ -204,7 +204,7 @@ namespace FirSigner
                 written = error.Length > 15000 ? error.Substring(0, 15000) : error;
             string fn = fileNev;
             if (fn.Length < 2)
-                fn = Path.GetTempPath() + @"\Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".xml";
+                fn = Path.GetTempPath() + @"\Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
             Console.WriteLine(written);
             Logger.WriteLog(written);
             File.WriteAllText(fn, Convert.ToBase64String(Encoding.Unicode.GetBytes(xmldoc)));
@@ -229,7 +229,7 @@ namespace FirSigner
             } 
             string fn = fileNev;
             if (fn.Length < 2)
-                fn = Path.GetTempPath() + @"\Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".xml";
+                fn = Path.GetTempPath() + @"\Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
             File.WriteAllText(fn, Convert.ToBase64String(Encoding.Unicode.GetBytes(xmldoc)));
         }
 

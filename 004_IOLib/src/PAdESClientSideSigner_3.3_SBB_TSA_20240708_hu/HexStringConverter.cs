@@ -8,6 +8,8 @@ namespace PAdESClientSideSigner
         public static byte[] ToBase16(this string txt)
         {
             txt = txt.Replace("-", "");
+            if (txt.Length % 2 == 1)
+                txt = "0" + txt;
             var arr = new byte[txt.Length % 2 == 0 ? txt.Length / 2 : txt.Length / 2 + 1];
             var index = 0;
             for (var i = 0; i <= txt.Length - 2; i += 2)

@@ -125,11 +125,11 @@ namespace PAdESClientSideSigner
             {
               if(json.Contains("ipauthentication") && json.Contains("UnknownIPAdressException"))
               {
-                throw new ArgumentNullException("Unknown IP Adress Exception - MELVOLIN TimeStampServer IP authentication failed");
+                throw new InvalidOperationException("Unknown IP Adress Exception - MELVOLIN TimeStampServer IP authentication failed");
               }
               if (json.Contains("UnknownUserException"))
               {
-                throw new ArgumentNullException("Unknown User Exception - MELVOLIN TimeStampServer User authentication failed");
+                throw new InvalidOperationException("Unknown User Exception - MELVOLIN TimeStampServer User authentication failed");
               }  
               if (json.IndexOf('<') >= 0 && json.IndexOf('<') < 5)
               {
@@ -142,11 +142,11 @@ namespace PAdESClientSideSigner
                 }
                 else 
                 {
-                  throw new ArgumentNullException("Az melvolin timestamp szerver válasza OK, de nem tartalmazza az ilyenkor szükséges rawresult adatot." + Environment.NewLine + json);
+                  throw new InvalidOperationException("Az melvolin timestamp szerver válasza OK, de nem tartalmazza az ilyenkor szükséges rawresult adatot." + Environment.NewLine + json);
                 }
               }
               else 
-              { throw new ArgumentNullException("Az melvolin timestamp szerver válasza hibás:" + Environment.NewLine + json); }
+              { throw new InvalidOperationException("Az melvolin timestamp szerver válasza hibás:" + Environment.NewLine + json); }
             }
           }
           finally
@@ -173,7 +173,7 @@ namespace PAdESClientSideSigner
       request.Append(String.Format("<id>{0}</id>", Guid.NewGuid().ToString()));
       //Registrationid
       if (!String.IsNullOrEmpty(RegId))
-        request.Append(String.Format("<registrationid>{0}</registrationid>", RegId));
+        request.Append(String.Format("<registrationid>{0}</registrationid>", System.Security.SecurityElement.Escape(RegId)));
       //Hashtype
       request.Append(String.Format("<hashtype>{0}</hashtype>", hashAlgorithm.ToString()));
       //Hashvalue
@@ -181,11 +181,11 @@ namespace PAdESClientSideSigner
       //Include provider certificate
       request.Append(String.Format("<includeprovidercertificate>{0}</includeprovidercertificate>", IncludeProviderCertificate ? "True" : "False"));
       //Prority
-      request.Append(String.Format("<priority>{0}</priority>", "1"));
-      request.Append(String.Format("<DocumentumID>{0}</DocumentumID>", this.DocumentumID));
-      request.Append(String.Format("<DocumentationType>{0}</DocumentationType>", this.DocumentationType));
+      request.Append(String.Format("<priority>{0}</priority>", Priority));
+      request.Append(String.Format("<DocumentumID>{0}</DocumentumID>", System.Security.SecurityElement.Escape(this.DocumentumID)));
+      request.Append(String.Format("<DocumentationType>{0}</DocumentationType>", System.Security.SecurityElement.Escape(this.DocumentationType)));
       if (!String.IsNullOrEmpty(ClientOM))
-        request.Append(String.Format("<clientom>{0}</clientom>", ClientOM));
+        request.Append(String.Format("<clientom>{0}</clientom>", System.Security.SecurityElement.Escape(ClientOM)));
       //ProviderId
       if (testSrv)
       {
@@ -226,8 +226,8 @@ namespace PAdESClientSideSigner
       if (!String.IsNullOrEmpty(PolicyOID))
         request.Append(String.Format("<policyoid>{0}</policyoid>", PolicyOID));
 
-      request.Append(String.Format("<regnumber>{0}</regnumber>", InvoiceNumber));
-      request.Append(String.Format("<project>{0}</project>", Provider));
+      request.Append(String.Format("<regnumber>{0}</regnumber>", System.Security.SecurityElement.Escape(InvoiceNumber)));
+      request.Append(String.Format("<project>{0}</project>", System.Security.SecurityElement.Escape(Provider)));
       request.Append("</timestamprequest>");
       request.Append("</action>");
       return request.ToString();

@@ -193,7 +193,7 @@ namespace PAdESClientSideSigner
           signer.Config(string.Format("ExtraSpace={0}", n * 8192));
           signer.Config("AutoCollectRevocationInfo=false");
           signer.Config("IncludeKnownRevocationInfoToSignature=false");
-          signer.Config("IgnoreTimestampFailure=false");
+          signer.Config("IgnoreTimestampFailure=" + (m_IgnoreTimestampFailure ? "true" : "false"));
           signer.TimestampServer = "virtual://localhost?hashonly=true&includecerts=true";
           signer.OnNotification += new SecureBlackbox.Pdfsigner.OnNotificationHandler(signer_OnNotification);
           signerLog.AppendLine(DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + $": PAdES komponens paramétereinek beállítása, {cpIndex++}. ellenőrző pont.");
@@ -265,9 +265,10 @@ namespace PAdESClientSideSigner
           try
           {
             signerLog.AppendLine(DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + ": PDF aláírása, az SBB komponens által (aláírási lánc ellenőrzése és időbélyeg kérés is).");
+            m_isTimestamped = true;
+            ThrowedException = null;
             signer.Sign();
             signedData = signer.OutputBytes;
-            m_isTimestamped = true;
           }
           catch (Exception ex)
           {
@@ -344,6 +345,8 @@ namespace PAdESClientSideSigner
 
     private byte[] GetSerialFromString()
     {
+      if (m_serialNumber.Length % 2 == 1)
+        m_serialNumber = "0" + m_serialNumber;
       var arr = new byte[m_serialNumber.Length % 2 == 0 ? m_serialNumber.Length / 2 : m_serialNumber.Length / 2 + 1];
       var index = 0;
       for (var i = 0; i <= m_serialNumber.Length - 2; i += 2)

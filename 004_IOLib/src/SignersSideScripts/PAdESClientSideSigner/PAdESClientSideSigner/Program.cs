@@ -265,7 +265,7 @@ namespace PAdESClientSideSigner
             string fileName = fileNev;
             if(fileName.Length < 2)
             {
-                fileName = Path.GetTempPath() + "Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".json";
+                fileName = Path.GetTempPath() + "Tanusitvanyok_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".json";
             }
             File.WriteAllText(fileName, Convert.ToBase64String(Encoding.Unicode.GetBytes(data)));
         }
@@ -317,12 +317,13 @@ namespace PAdESClientSideSigner
                 if(pSigner.HasError || !pSigner.IsTimestamped)
                 {
                     string logStr = "Dokumentum aláírása sikertelen.";
+                    ErrorCode = -6;
                     Console.WriteLine(logStr);
                     Logger.Logger.WriteLog(logStr);
                 }
                 else
                 {
-                    fileName = docName.Replace(Path.GetFileNameWithoutExtension(docName), Path.GetFileNameWithoutExtension(docName) + "_signed");
+                    fileName = Path.Combine(Path.GetDirectoryName(docName), Path.GetFileNameWithoutExtension(docName) + "_signed" + Path.GetExtension(docName));
                     File.WriteAllBytes(fileName, output);
                     string cnStr = "Dokumenum aláírva";
                     Console.WriteLine(cnStr);

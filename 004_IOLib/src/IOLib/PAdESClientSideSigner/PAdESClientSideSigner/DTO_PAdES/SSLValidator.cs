@@ -54,7 +54,7 @@ namespace PAdESClientSideSigner
         /// to <see cref="M:PAdESClientSideSigner.SSLValidator.OverrideValidation" />
         /// and <see cref="M:PAdESClientSideSigner.SSLValidator.RestoreValidation" />.
         /// </summary>
-        private static readonly object _sync = new object();
+        private static readonly SemaphoreSlim _sync = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Overrides validation of SSL/TLS certificates.
@@ -72,7 +72,7 @@ namespace PAdESClientSideSigner
         /// Use the context to automatically restore the original validator in <c>using</c> block.</returns>
         public static IDisposable OverrideValidation(bool expect100Continue = false)
         {
-            if (!Monitor.TryEnter(_sync, TimeSpan.FromMinutes(3.0)))
+            if (!_sync.Wait(TimeSpan.FromMinutes(3.0)))
             {
                 throw new TimeoutException("Cannot override SSL validation!");
             }
@@ -106,7 +106,8 @@ namespace PAdESClientSideSigner
                 ServicePointManager.DefaultConnectionLimit = _defaultConnectionLimit;
                 ServicePointManager.Expect100Continue = _expect100Continue;
                 ServicePointManager.CheckCertificateRevocationList = _checkCertificateRevocationList;
-                Monitor.Exit(_sync);
+                _override = false;
+                _sync.Release();
             }
         }
 

@@ -27,6 +27,7 @@ namespace PAdESClientSideSigner
             bool find = true;
             try
             {
+                value = value.Trim();
                 string Status = value.Trim().Substring(0, value.IndexOf(' '));
                 string item = value.Remove(0, Status.Length);
                 this.Status = Status;
