@@ -64,7 +64,7 @@ namespace FastReportCOM.Tests
         {
             Assert.Equal("2023/24 tanév őszi félév", FRMethods.FelevFelbontasa("2023/24/1", false));
             Assert.Equal("<b>2023/24</b> tanév <b>tavaszi</b> félév", FRMethods.FelevFelbontasa("2023/24/2", true));
-            Assert.Equal("<b>2023</b>", FRMethods.FelevFelbontasa("2023", false));
+            Assert.Equal("2023 félév", FRMethods.FelevFelbontasa("2023", false));
             Assert.Equal("2023/24", FRMethods.TanevKibontasa("2023/24/1"));
             Assert.Equal("2023", FRMethods.TanevKibontasa("2023"));
         }

@@ -148,7 +148,7 @@ namespace FastReportCOM
     }
         }
         public static string RomanNormalAlak(double Value) {
-            double járulék = Math.Floor(Value);
+            double járulék = Math.Floor(Math.Round(Value, 2));
             return string.Format("{0} {1}/100", RomanSzamok((int)járulék), System.Convert.ToInt32(Math.Round(Value - járulék, 2)*100.0));
         }
         public static string GetWeekDayStr(int weekDayNumber, bool shortName, string lng)
@@ -208,7 +208,8 @@ namespace FastReportCOM
             try
             {
                 int k = Oraszamok.LastIndexOf('/');
-                eredmeny = Oraszamok.Substring(k + 1);
+                if (k >= 0)
+                    eredmeny = Oraszamok.Substring(k + 1);
             }
             catch
             {
@@ -280,7 +281,7 @@ namespace FastReportCOM
                 if (Felev.Length >= 9)
                     eredmeny = string.Format(eredmeny, string.Format(Felkoveresitve ? "<b>{0}</b> tanév <b>{1}</b>" : "{0} tanév {1}", Felev.Remove(7, 2), (Felev.Remove(0, 8).Equals("1") ? "őszi" : "tavaszi")));
                 else
-                    eredmeny = "<b>" + Felev + "</b>";
+                    eredmeny = string.Format(eredmeny, Felkoveresitve ? string.Format("<b>{0}</b>", Felev) : Felev);
             }
             catch
             {
