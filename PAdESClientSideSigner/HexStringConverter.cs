@@ -5,7 +5,7 @@ namespace PAdESClientSideSigner
 {
     public static class HexStringConverter
     {
-        public static byte[] ToBase16(this string txt)
+        public static byte[] FromBase16(this string txt)
         {
             txt = txt.Replace("-", "");
             if (txt.Length % 2 == 1)
@@ -22,7 +22,7 @@ namespace PAdESClientSideSigner
             return arr;
         }
 
-        public static string FromBase16(this byte[] obj)
+        public static string ToBase16(this byte[] obj)
         {
             return BitConverter.ToString(obj).Replace("-", string.Empty);
         }

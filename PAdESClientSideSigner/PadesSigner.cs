@@ -11,7 +11,7 @@ namespace PAdESClientSideSigner
   public sealed class PadesSigner
   {
     
-    static object ThrowedException = null;
+    static Exception ThrowedException = null;
 
     private bool m_timeStampTestMode;
     private bool m_timeStampTestserver;
@@ -202,8 +202,8 @@ namespace PAdESClientSideSigner
             ///aláírás azonosítása
             string signName = this.signReason;
             string reason = this.signReason;
-            string suber = cert.Subject;
-            string subrsdn = this.GetCertSubject(cert.SubjectRDN.Split('/'));
+            string subject = cert.Subject;
+            string subjectRdn = this.GetCertSubject(cert.SubjectRDN.Split('/'));
             ///aláírás vizuális megjelenítése
             //font mérete
             int titleFSize = 11;
@@ -234,10 +234,10 @@ namespace PAdESClientSideSigner
             ///aláírás azonosítójának a beállítása
             signer.NewSignature.SignatureName = signName;
             ///aláírt documentum tulajdonosa
-            signer.NewSignature.AuthorName = suber;
+            signer.NewSignature.AuthorName = subject;
             signer.NewSignature.Reason = reason;
             ///aláírás kiírt tartalma
-            signer.Widget.SignerInfo = subrsdn;
+            signer.Widget.SignerInfo = subjectRdn;
             ///meghatározza, hogy a látható aláírás a megadott érték szerinti távolságról hol helyezkedjen el
             signer.NewSignature.OffsetX = ofsetX;
             ///meghatározza, hogy a látható aláírás a megadott érték szerinti távolságról hol helyezkedjen el
@@ -274,7 +274,7 @@ namespace PAdESClientSideSigner
           {
             this.m_hasError = true;
             if (ex.Message.Contains("Failed to timestamp signature (error 83970)") && PadesSigner.ThrowedException != null)
-              throw PadesSigner.ThrowedException as Exception;
+              throw PadesSigner.ThrowedException;
             throw;
           }
           finally
@@ -384,17 +384,16 @@ namespace PAdESClientSideSigner
         stopwatch.Start();
         try
         {
-          string invNumber = String.Empty;
+          string clientOm = String.Empty;
           TsaTypeEnum tsaType = m_timeStampTestserver ? (m_timeStampTestMode ? TsaTypeEnum.MELVOLINOnline : TsaTypeEnum.MELVOLINOffline) : (m_timeStampTestMode ? TsaTypeEnum.Online : TsaTypeEnum.Offline);
 
-          MelvolinTsaClient CmsSigning = new MelvolinTsaClient(m_tsUri, m_clientId, "N", m_invNumber, invNumber, m_docId, m_docTyp, HashAlgorithmEnum.SHA256, tsaType);
-          CmsSigning.testSrv = m_timeStampTestserver;
-          CmsSigning.Priority = 1;
-          CmsSigning.IncludeProviderCertificate = true;
+          MelvolinTsaClient tsaClient = new MelvolinTsaClient(m_tsUri, m_clientId, "N", m_invNumber, clientOm, m_docId, m_docTyp, HashAlgorithmEnum.SHA256, tsaType);
+          tsaClient.testSrv = m_timeStampTestserver;
+          tsaClient.Priority = 1;
+          tsaClient.IncludeProviderCertificate = true;
 
-          byte[] dataBytes = e.EventParam.ToBase16();
-          var HexStringArray = dataBytes.HexToDecString(true);
-          var tstResponse = CmsSigning.SendCustomTSPRequest(dataBytes).FromBase16();
+          byte[] dataBytes = e.EventParam.FromBase16();
+          var tstResponse = tsaClient.SendCustomTSPRequest(dataBytes).ToBase16();
           ((SecureBlackbox.Pdfsigner)sender).Config("TimestampResponse=" + tstResponse);
         }
         catch (Exception ex)

@@ -304,7 +304,7 @@ namespace PAdESClientSideSigner
             {
                 byte[] inputPdf = File.ReadAllBytes(docName);
                 PadesSigner pSigner = new PadesSigner(clientid, tstServer, tstm, false, true, docGuid, docId, docTyp, issuer, serialNumber, storename, tsaUrlr);
-                var lastpage = 0;
+                var signatureIndex = 0;
                 pSigner.OfsetX = ofsetX;
                 pSigner.OfsetY = ofsetY;
                 pSigner.WidgetPos = (ESignWidgetPositionEnum)wPosition;
@@ -313,7 +313,7 @@ namespace PAdESClientSideSigner
                 {
                     pSigner.SignReason = signReason;
                 }
-                byte[] output = pSigner.SignData(1, inputPdf, ref lastpage, pn, true);
+                byte[] output = pSigner.SignData(1, inputPdf, ref signatureIndex, pn, true);
                 if(pSigner.HasError || !pSigner.IsTimestamped)
                 {
                     string logStr = "Dokumentum aláírása sikertelen.";
