@@ -118,23 +118,22 @@ namespace PAdESClientSideSigner
           var client = new ChannelFactory<IWCFService>(binding, new EndpointAddress(Url + "/WCFService")).CreateChannel();
           try
           {
-            string json = null;
             var request = GenerateXMLRequest(HashedData);
-            json = client?.RequestTimeStamp(request);
-            if (!String.IsNullOrEmpty(json))
+            string response = client?.RequestTimeStamp(request);
+            if (!String.IsNullOrEmpty(response))
             {
-              if(json.Contains("ipauthentication") && json.Contains("UnknownIPAdressException"))
+              if(response.Contains("ipauthentication") && response.Contains("UnknownIPAdressException"))
               {
                 throw new InvalidOperationException("Unknown IP Adress Exception - MELVOLIN TimeStampServer IP authentication failed");
               }
-              if (json.Contains("UnknownUserException"))
+              if (response.Contains("UnknownUserException"))
               {
                 throw new InvalidOperationException("Unknown User Exception - MELVOLIN TimeStampServer User authentication failed");
               }  
-              if (json.IndexOf('<') >= 0 && json.IndexOf('<') < 5)
+              if (response.IndexOf('<') >= 0 && response.IndexOf('<') < 5)
               {
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                doc.LoadXml(json.Substring(json.IndexOf('<')));
+                doc.LoadXml(response.Substring(response.IndexOf('<')));
                 var tst = doc.SelectSingleNode("/OK/rawresult")?.InnerText;
                 if (!String.IsNullOrEmpty(tst))
                 {
@@ -142,11 +141,11 @@ namespace PAdESClientSideSigner
                 }
                 else 
                 {
-                  throw new InvalidOperationException("Az melvolin timestamp szerver válasza OK, de nem tartalmazza az ilyenkor szükséges rawresult adatot." + Environment.NewLine + json);
+                  throw new InvalidOperationException("Az melvolin timestamp szerver válasza OK, de nem tartalmazza az ilyenkor szükséges rawresult adatot." + Environment.NewLine + response);
                 }
               }
               else 
-              { throw new InvalidOperationException("Az melvolin timestamp szerver válasza hibás:" + Environment.NewLine + json); }
+              { throw new InvalidOperationException("Az melvolin timestamp szerver válasza hibás:" + Environment.NewLine + response); }
             }
           }
           finally
