@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace PAdESClientSideSigner
@@ -28,18 +27,18 @@ namespace PAdESClientSideSigner
             try
             {
                 value = value.Trim();
-                string Status = value.Trim().Substring(0, value.IndexOf(' '));
-                string item = value.Remove(0, Status.Length);
-                this.Status = Status;
+                string part = value.Trim().Substring(0, value.IndexOf(' '));
+                string item = value.Remove(0, part.Length);
+                this.Status = part;
 
-                item = item.TrimStart(Array.Empty<char>());
-                Status = item.Substring(0, item.IndexOf(' '));
-                this.UsbType = Status;
+                item = item.TrimStart();
+                part = item.Substring(0, item.IndexOf(' '));
+                this.UsbType = part;
 
-                item = item.Remove(0, Status.Length);
-                item = item.TrimStart(Array.Empty<char>());
-                Status = item.Substring(0, item.IndexOf("USB\\")).TrimEnd(Array.Empty<char>());
-                this.FriendlyName = Status;
+                item = item.Remove(0, part.Length);
+                item = item.TrimStart();
+                part = item.Substring(0, item.IndexOf("USB\\")).TrimEnd();
+                this.FriendlyName = part;
             }
             catch
             {
