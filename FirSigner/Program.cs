@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Xml;
 using nsoftware.SecureBlackbox;
@@ -196,7 +195,6 @@ namespace FirSigner
 
         public static void List(string fileNev)
         {
-            string appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string xmldoc, error;
             xmldoc = List(out error);
             string written = "Válasz xml hossza: " + xmldoc.Length.ToString();
@@ -212,7 +210,6 @@ namespace FirSigner
 
         public static void ListAll(string fileNev)
         {
-            string appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string error = string.Empty;
             var xmldoc = ListAll("My", ref error);
             if (error.Length > 0)
@@ -362,7 +359,7 @@ namespace FirSigner
             return res;
         }
 
-        private static void GetNextXmlNode(XmlDocument doc, XmlNode root, Certificate certSelected, string storeName, string caloaction)
+        private static void GetNextXmlNode(XmlDocument doc, XmlNode root, Certificate certSelected, string storeName, string location)
         {
             string sno = GetHexaSNo(certSelected.SerialNumber);
             if (doc.InnerText.Contains(certSelected.Issuer) && doc.InnerText.Contains(sno) || !regCertList.Any(x => x.Contains(sno)))
@@ -372,7 +369,7 @@ namespace FirSigner
             root.AppendChild(newNode);
             XmlNode child = doc.CreateElement("Store");
             XmlNode storeLoc = doc.CreateElement("Location");
-            storeLoc.InnerText = caloaction;
+            storeLoc.InnerText = location;
             child.AppendChild(storeLoc);
             storeLoc = doc.CreateElement("Name");
             storeLoc.InnerText = storeName;
