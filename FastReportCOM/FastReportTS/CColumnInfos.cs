@@ -148,8 +148,8 @@ namespace FastReportCOM
     }
         }
         public static string RomanNormalAlak(double Value) {
-            double járulék = Math.Floor(Math.Round(Value, 2));
-            return string.Format("{0} {1}/100", RomanSzamok((int)járulék), System.Convert.ToInt32(Math.Round(Value - járulék, 2)*100.0));
+            double egeszResz = Math.Floor(Math.Round(Value, 2));
+            return string.Format("{0} {1}/100", RomanSzamok((int)egeszResz), System.Convert.ToInt32(Math.Round(Value - egeszResz, 2)*100.0));
         }
         public static string GetWeekDayStr(int weekDayNumber, bool shortName, string lng)
         { return ""; }
