@@ -27,7 +27,7 @@ namespace PAdESClientSideSigner
             try
             {
                 value = value.Trim();
-                string part = value.Trim().Substring(0, value.IndexOf(' '));
+                string part = value.Substring(0, value.IndexOf(' '));
                 string item = value.Remove(0, part.Length);
                 this.Status = part;
 
